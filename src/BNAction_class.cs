@@ -5,11 +5,8 @@ using System.Xml.Serialization;
 using Microsoft.Win32;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Carto;
-using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.Framework;
 using ESRI.ArcGIS.ArcMapUI;
-using ESRI.ArcGIS.Display;
-using ESRI.ArcGIS.SpatialAnalyst;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Desktop.AddIns;
 
