@@ -371,10 +371,10 @@ namespace BNClassify
                 // classify in Netica first to see if data is compatible
                 netNetica.AutoUpdate(false);
                 bool rowerror = false;
-                // Evidence comes from every group except Classification, and one failed EnterData
-                // skips the whole row.
+                // Evidence comes from the Background and Observation groups (Mediator links carry no
+                // field), and one failed EnterData skips the whole row.
                 foreach (TreeNode node in BNWindow._bntreeview.Nodes)
-                    if (node.Text != "Classification" && !rowerror)
+                    if (node.Text != "Classification" && node.Text != "Mediator" && !rowerror)
                         foreach (TreeNode subnode in node.Nodes)
                         {
                             BNVar bnvar = (BNVar)subnode.Tag;

@@ -302,7 +302,10 @@ namespace BNClassify
                 // A row with no field chosen holds DBNull, and this cast then throws.
                 attr.percentfield[i] = (string)datatable.Rows[i]["Percentage"];
             }
-            bn.AddAttr(attr);
+            if (isUpdate)
+                bn.UpdateAttr(attr);
+            else
+                bn.AddAttr(attr);
             BNWindow._bntreeview.Refresh();
             this.Close();
         }
