@@ -118,7 +118,9 @@ namespace BNClassify
         //-----------------------------------------------------------------
         {
             classifyLayer = null;
-            if (BNWindow._bntreeview != null)
+            // The shared tree is cleared only when it shows this case, so a dropped case that the
+            // finaliser closes leaves the current case's tree alone.
+            if (BNWindow._bntreeview != null && BNWindow._bntreeview.Tag == this)
             {
                 BNWindow._bntreeview.Nodes.Clear();
                 BNWindow._bntreeview.Tag = null;
