@@ -7,6 +7,8 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using ArcMap;
+using ESRI.ArcGIS.ArcMapUI;
+using ESRI.ArcGIS.Carto;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -36,41 +38,92 @@ namespace BNClassify.Tests
                 Directory.CreateDirectory(Folder);
                 string examples = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "examples");
                 File.Copy(Path.Combine(examples, "landuse.dne"), Network, true);
-                WriteLayer("1,Loam,90,750,,10,30,60,,,,,", "2,Peat,,300,50,60,30,10,,,,,");
-                File.WriteAllLines(Path.Combine(Folder, "roads.csv"), new[] { "Name:String", "A1" });
+                Write("parcels.csv", LayerHeader, "1,Loam,90,750,,10,30,60,,,,,", "2,Peat,,300,50,60,30,10,,,,,");
+                Write("roads.csv", "Name:String", "A1");
                 var ready = new ManualResetEvent(false);
+                Exception failed = null;
                 var thread = new Thread(() =>
                 {
-                    host = new MainWindow(new[] { Layer, Path.Combine(Folder, "roads.csv") });
-                    host.CreateControl();
-                    IntPtr handle = host.Handle;
+                    try
+                    {
+                        host = new MainWindow(new[] { Layer, Path.Combine(Folder, "roads.csv") });
+                        IntPtr handle = host.Handle;
+                    }
+                    catch (Exception e) { failed = e; }
                     ready.Set();
-                    Application.Run(host);
+                    if (failed == null) Application.Run(host);
                 });
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.IsBackground = true;
                 thread.Start();
                 ready.WaitOne();
+                if (failed != null) ExceptionDispatchInfo.Capture(failed).Throw();
             }
             Exception error = null;
             host.Invoke((Action)(() => { try { body(); } catch (Exception e) { error = e; } }));
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
 
-        public static void WriteLayer(params string[] rows)
+        public static TreeView Tree { get { return BNWindow._bntreeview; } }
+
+        public static string Write(string name, params string[] lines)
         {
-            File.WriteAllLines(Layer, new[] { LayerHeader }.Concat(rows));
+            string path = Path.Combine(Folder, name);
+            File.WriteAllLines(path, lines);
+            return path;
         }
 
-        public static TreeView Tree { get { return BNWindow._bntreeview; } }
+        public static string[][] Cells(string path)
+        {
+            return File.ReadAllLines(path).Skip(1).Select(l => l.Split(',')).ToArray();
+        }
+
+        public static IFeatureLayer MapLayer(string name)
+        {
+            IEnumLayer layers = ((IMxDocument)Host.Document).ActiveView.FocusMap.get_Layers(null, true);
+            for (ILayer layer = layers.Next(); layer != null; layer = layers.Next())
+                if (layer.Name == name) return (IFeatureLayer)layer;
+            return null;
+        }
+
+        /// <summary>Starts a case as New does, on a layer of the map or on a layer file of its own.</summary>
+        public static BNClass Case(IFeatureLayer layer, string network = null)
+        {
+            Reset();
+            BNWindow.NewCase(layer, network ?? Network);
+            return BNWindow._bnclass;
+        }
+
+        public static BNClass Case(string header, params string[] rows)
+        {
+            return Case(new CsvLayer(Write("case.csv", new[] { header }.Concat(rows).ToArray())));
+        }
+
+        /// <summary>Links a node under a group as the link dialogs do.</summary>
+        public static TreeNode Link(string group, BNVar link)
+        {
+            Tree.SelectedNode = Group(group);
+            BNWindow._bnclass.AddAttr(link);
+            Group(group).Expand();
+            return Group(group).Nodes.Cast<TreeNode>().Last();
+        }
+
+        /// <summary>Runs the classification and gives its closing message.</summary>
+        public static string Classify()
+        {
+            string message = null;
+            Answering(() => BNWindow._bnclass.ClassifyBNet(null), f => { message = Message(f); f.DialogResult = DialogResult.OK; });
+            return message;
+        }
 
         /// <summary>Leaves no case open, unsaved changes dropped.</summary>
         public static void Reset()
         {
-            if (BNWindow._bnclass != null && BNWindow._bnclass.classifyLayer != null)
+            if (BNWindow._bnclass != null)
             {
                 BNWindow._bnclass.IsDirty = false;
                 BNWindow.CloseCase();
+                if (BNWindow._bnclass != null) BNWindow._bnclass.CloseBNet();
             }
             BNWindow._bnclass = null;
         }
@@ -86,6 +139,7 @@ namespace BNClassify.Tests
         public static void Menu(TreeNode node, string item, params Action<Form>[] answers)
         {
             BNWindow window = (BNWindow)Tree.Parent;
+            node.EnsureVisible();
             var bounds = node.Bounds;
             var click = new MouseEventArgs(MouseButtons.Right, 1, bounds.X + 2, bounds.Y + bounds.Height / 2, 0);
             Invoke(window, "BNTree_Click", Tree, click);
