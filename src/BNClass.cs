@@ -282,6 +282,7 @@ namespace BNClassify
             }
             catch
             {
+                netNetica = null;
                 DialogResult res = MessageBox.Show("Netica BN file '" + bnfilename + "' not found, do you want to find by other name...", "BN Classification Extension",
                     MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 if (res == DialogResult.Yes)
