@@ -7,7 +7,7 @@ namespace BNClassify.Tests
     public class StoreTests
     {
         [Fact]
-        public void SavedCaseReadsBackWithItsTreeAndLinks()
+        public void SavedCaseReadsBackWithItsTreeAndLinks_AndItsImagesByGroup()
         {
             TreeView tree = new TreeView();
             TreeNode background = tree.Nodes.Add("Background");
@@ -15,6 +15,7 @@ namespace BNClassify.Tests
             background.Nodes.Add(new TreeNode("Rainfall") { Tag = new BNContinuousVar { name = "Rainfall", value = "Rain", stddev = "" } });
             TreeNode classification = tree.Nodes.Add("Classification");
             classification.Nodes.Add(new TreeNode("Vegetation") { Tag = new BNAttrPercent { name = "Vegetation", percentfield = new[] { "F", "G", "B" } } });
+            tree.Nodes.Add("Mediator").Nodes.Add(new TreeNode("Moisture") { Tag = new BNDiscreteVar { name = "Moisture" } });
             BNClass saved = new BNClass { bnfilename = "net.dne", s_classifyLayer = "parcels", s_components = new TreeViewData(tree) };
             string file = Path.GetTempFileName();
 
@@ -32,6 +33,7 @@ namespace BNClassify.Tests
             Assert.Equal(new[] { "Rainfall", "Rain", "" }, new[] { rain.name, rain.value, rain.stddev });
             BNAttrPercent veg = Assert.IsType<BNAttrPercent>(back.Nodes[1].Nodes[0].Tag);
             Assert.Equal(new[] { "F", "G", "B" }, veg.percentfield);
+            Assert.Equal(new[] { 0, 1, 1, 2 }, new[] { back.Nodes[0].ImageIndex, back.Nodes[0].Nodes[1].ImageIndex, back.Nodes[1].Nodes[0].ImageIndex, back.Nodes[2].Nodes[0].ImageIndex });
         }
     }
 }

@@ -135,30 +135,29 @@ namespace BNClassify.Tests
             Answering(() => toolbar.Items[id].PerformClick(), answers);
         }
 
-        /// <summary>Right-clicks a node of the BN window's tree and clicks an item of its menu.</summary>
-        public static void Menu(TreeNode node, string item, params Action<Form>[] answers)
+        /// <summary>Right-clicks a node of the BN window's tree, which opens its menu.</summary>
+        private static ContextMenuStrip OpenMenu(TreeNode node)
         {
             BNWindow window = (BNWindow)Tree.Parent;
             node.EnsureVisible();
             var bounds = node.Bounds;
-            var click = new MouseEventArgs(MouseButtons.Right, 1, bounds.X + 2, bounds.Y + bounds.Height / 2, 0);
-            Invoke(window, "BNTree_Click", Tree, click);
+            Invoke(window, "BNTree_Click", Tree, new MouseEventArgs(MouseButtons.Right, 1, bounds.X + 2, bounds.Y + bounds.Height / 2, 0));
             ContextMenuStrip menu = Field<ContextMenuStrip>(window, "mnuPopup");
-            ToolStripItem entry = menu.Items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == item);
             menu.Close();
+            return menu;
+        }
+
+        /// <summary>Clicks an item of a tree node's menu, answering each modal window that opens.</summary>
+        public static void Menu(TreeNode node, string item, params Action<Form>[] answers)
+        {
+            ToolStripItem entry = OpenMenu(node).Items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == item);
             Assert.True(entry != null, "no menu item " + item + " on " + node.Text);
             Answering(() => entry.PerformClick(), answers);
         }
 
         public static string[] MenuItems(TreeNode node)
         {
-            BNWindow window = (BNWindow)Tree.Parent;
-            var bounds = node.Bounds;
-            Invoke(window, "BNTree_Click", Tree, new MouseEventArgs(MouseButtons.Right, 1, bounds.X + 2, bounds.Y + bounds.Height / 2, 0));
-            ContextMenuStrip menu = Field<ContextMenuStrip>(window, "mnuPopup");
-            string[] items = menu.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray();
-            menu.Close();
-            return items;
+            return OpenMenu(node).Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray();
         }
 
         public static TreeNode Group(string name)
