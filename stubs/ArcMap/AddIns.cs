@@ -26,7 +26,7 @@ namespace ESRI.ArcGIS.Desktop.AddIns
         internal void HostClick() { OnClick(); }
     }
 
-    public abstract class DockableWindow : IDisposable
+    public abstract class DockableWindow
     {
         protected object Hook { get; private set; }
 
@@ -36,11 +36,6 @@ namespace ESRI.ArcGIS.Desktop.AddIns
         {
             Hook = hook;
             return OnCreateChild();
-        }
-
-        public void Dispose()
-        {
-            Dispose(true);
         }
 
         protected virtual void Dispose(bool disposing) { }
