@@ -253,6 +253,9 @@ namespace BNClassify
                     break;
                 }
             }
+            // The grid is unbound while its rows are rebuilt: Mono's DataGrid, when bound, gets
+            // stuck on the first row added to the emptied table and its current cell never moves.
+            datagrid.DataSource = null;
             datatable.Clear();
             // If no node with the selected name is found, currnode stays null and this line
             // throws.
@@ -262,6 +265,7 @@ namespace BNClassify
                 row["State"] = currnode.StateName(i);
                 datatable.Rows.Add(row);
             }
+            datagrid.DataSource = datatable;
         }
         /// <summary>
         /// Only a click in the Percentage column (index 1) shows the field combo. It preselects the

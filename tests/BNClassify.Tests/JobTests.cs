@@ -118,6 +118,7 @@ namespace BNClassify.Tests
                 Case(MapLayer("parcels"));
                 Menu(Group("Observation"), "Add Attributed Probability Node", f =>
                 {
+                    Assert.NotEqual("NDVI", Items(f, "cboxNode")[0]);
                     Choose(f, "cboxNode", "NDVI");
                     PickPercentages(f, "NdviLow", "NdviMed", "NdviHigh");
                     Press(f, "btnApply");
@@ -280,12 +281,15 @@ namespace BNClassify.Tests
             });
         }
 
-        /// <summary>Fills the percentage column, one field per state row, as the grid's field list does.</summary>
+        /// <summary>Picks one field per state row: the row's Percentage cell made current, then the field in the dialog's field list.</summary>
         private static void PickPercentages(Form form, params string[] fields)
         {
-            DataTable rows = Field<DataTable>(form, "datatable");
+            DataGrid grid = Field<DataGrid>(form, "datagrid");
             for (int i = 0; i < fields.Length; i++)
-                rows.Rows[i]["Percentage"] = fields[i];
+            {
+                grid.CurrentCell = new DataGridCell(i, 1);
+                Choose(form, "cboxField", fields[i]);
+            }
         }
     }
 }
