@@ -41,6 +41,7 @@ namespace BNClassify {
                 if (p_form.classifyLayer != null && p_form.bnFile != "")
                     BNWindow.NewCase( p_form.classifyLayer, p_form.bnFile );
             }
+            p_form.Dispose();
         }
 
         protected override void OnUpdate() {

@@ -69,9 +69,9 @@ namespace BNClassify
         ~BNClass()
         //-----------------------------------------------------------------
         {
-            // IsClosed is true only when both the tree view and the network are null, so this
-            // usually runs CloseBNet from the finaliser thread.
-            if (!IsClosed()) CloseBNet();
+            // The finaliser thread must not touch the shared tree view, so only the network is
+            // closed here.
+            if (netNetica != null) netNetica.Close();
         }
 
 // OPERATIONS /////////////////////////////////////////////////
@@ -87,11 +87,12 @@ namespace BNClassify
             {
                 netNetica = new BNetDll();
                 // Any failure to create or open the network reports and returns false before the
-                // tree is touched, so the old groups stay.
+                // tree is touched, so the old groups stay, and leaves no network to classify with.
                 netNetica.Open(bnfile);
             }
             catch
             {
+                netNetica = null;
                 MessageBox.Show("Unable to open Netica file " + bnfile, "BN Classification",
                          MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
@@ -118,8 +119,8 @@ namespace BNClassify
         //-----------------------------------------------------------------
         {
             classifyLayer = null;
-            // The shared tree is cleared only when it shows this case, so a dropped case that the
-            // finaliser closes leaves the current case's tree alone.
+            // The shared tree is cleared only when it shows this case, so closing a dropped case
+            // leaves the current case's tree alone.
             if (BNWindow._bntreeview != null && BNWindow._bntreeview.Tag == this)
             {
                 BNWindow._bntreeview.Nodes.Clear();

@@ -17,8 +17,7 @@ namespace BNClassify
 
         public void Serialize(string filename, BNClass lc)
         {
-            // The writer is only closed on success; an exception from Serialize leaves the file
-            // open.
+            // The writer is closed whether or not Serialize throws.
             TextWriter tw = new StreamWriter(filename);
             
             // declare extra types
@@ -26,8 +25,14 @@ namespace BNClassify
             XmlSerializer s = new XmlSerializer(typeof(BNClass), types );
 
             //serialize settings
-            s.Serialize(tw, lc);
-            tw.Close();
+            try
+            {
+                s.Serialize(tw, lc);
+            }
+            finally
+            {
+                tw.Close();
+            }
         }
 
         public BNClass Deserialize(string filename)
@@ -40,9 +45,8 @@ namespace BNClassify
             StreamReader stmreader = new StreamReader(filename);
             string xmlin = stmreader.ReadToEnd();
             stmreader.Close();
-            // The text is re-encoded as ASCII, so any non-ASCII character in names or paths
-            // becomes '?' after loading.
-            Encoding enc = System.Text.Encoding.ASCII;
+            // The text is re-encoded as UTF-8, the encoding the file is written in and declares.
+            Encoding enc = System.Text.Encoding.UTF8;
             MemoryStream stmmemory = new MemoryStream(enc.GetBytes(xmlin));
             XmlReaderSettings settings = new XmlReaderSettings();
             // DTDs are refused and no external resolver is used, so a project file cannot pull in

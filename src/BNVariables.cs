@@ -230,8 +230,8 @@ namespace BNClassify {
         
         public override bool EnterData( IRow row )
         {
-			// Any empty field skips the row; values are then normalised to sum to 1, e.g. 20, 30,
-			// 50 gives 0.2, 0.3, 0.5.
+			// Any empty field, or percentages that sum to zero, skip the row; values are then
+			// normalised to sum to 1, e.g. 20, 30, 50 gives 0.2, 0.3, 0.5.
 			float[] cl_pct = new float[cl_pctfld.Length];
 			float tpct = 0;
 			for( int k = 0; k < cl_pctfld.Length; k++ ) {
@@ -241,6 +241,8 @@ namespace BNClassify {
 				cl_pct[k] = Convert.ToSingle(gval);
 				tpct += cl_pct[k];
 			}
+			if( tpct == 0 )
+				return false;
 			float[] dpcts = new float[cl_pctfld.Length];
 			for( int k = 0; k < cl_pctfld.Length; k++ )
 				dpcts[k] = Convert.ToSingle(cl_pct[k] / tpct);

@@ -121,12 +121,19 @@ namespace BNClassify
         /// </summary>
         internal static void CloseCase()
         {
-            // Nothing to save or close when there is no case, or when its layer never resolved.
+            // Nothing to close when there is no case; nothing to save when its layer never
+            // resolved, so its network is closed and the case dropped.
             if (_bnclass == null) return;
-            if (_bnclass.classifyLayer == null) return;
+            if (_bnclass.classifyLayer == null)
+            {
+                _bnclass.CloseBNet();
+                _bnclass = null;
+                return;
+            }
 
             // The user is asked only when there are unsaved changes. Yes saves to the case file,
-            // and asks for a file first if the case has none.
+            // and asks for a file first if the case has none; Cancel, or a save that is
+            // cancelled, keeps the case open.
             if (_bnclass.IsDirty == true)
             {
                 DialogResult result = MessageBox.Show(
@@ -135,8 +142,14 @@ namespace BNClassify
                     MessageBoxButtons.YesNoCancel,
                     MessageBoxIcon.Question);
 
+                if (result == DialogResult.Cancel)
+                    return;
                 if (result == DialogResult.Yes)
+                {
                     SaveCase(false);
+                    if (_bnclass.IsDirty)
+                        return;
+                }
             }
             IDockableWindow dwin = GetClientWindow();
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
@@ -44,14 +45,15 @@ namespace BNClassify
             }
         }
         /// <summary>
-        /// Closes the environment when collected; a failure throws from the finalizer thread.
+        /// Closes the environment when collected, if one was made; a finalizer may not throw, so a
+        /// failure to close is not raised.
         /// </summary>
         ~BNeticaDll()
         {
+            if (_env == IntPtr.Zero)
+                return;
             StringBuilder mesg = new StringBuilder(256);
-            int status = CloseNetica_bn( _env, mesg );
-            if (status < 0)
-                throw new Exception(mesg.ToString());
+            CloseNetica_bn( _env, mesg );
         }
     };
 
@@ -62,6 +64,8 @@ namespace BNClassify
     {
         [DllImport("Netica.dll")]
         public static extern IntPtr NewFileStream_ns([MarshalAs(UnmanagedType.LPStr)] StringBuilder filename, IntPtr env, int access );
+        [DllImport("Netica.dll")]
+        public static extern void DeleteStream_ns(IntPtr file);
         [DllImport("Netica.dll")]
         public static extern IntPtr ReadNet_bn(IntPtr file, int visual);
         [DllImport("Netica.dll")]
@@ -109,26 +113,26 @@ namespace BNClassify
             ClearErrors_ns(_netica_dll._env, 5);
         }
         /// <summary>
-        /// Frees the native net if still open, then surfaces any pending Netica error.
+        /// Frees the native net if still open. A finalizer may not throw, and the errors pending in
+        /// the shared environment belong to the calls that check them, so they are left alone.
         /// </summary>
         ~BNetDll()
         {
-            string errmsg;
             if (_net != IntPtr.Zero)
                 DeleteNet_bn(_net);
             _net = IntPtr.Zero;
-            if (CheckError(out errmsg))
-                throw new Exception(errmsg);        // not really any program that can deal with this...
         }
 
         public void Open(string name)
         {
-            // Open the BN file
+            // Open the BN file, in place of any net this object holds
+            Close();
             StringBuilder filename = new StringBuilder(name);
-            // The stream handle is passed straight to ReadNet_bn; errors show up through
-            // CheckError, not the return value.
+            // The stream handle is passed straight to ReadNet_bn and deleted after it; errors
+            // show up through CheckError, not the return value.
             IntPtr file = NewFileStream_ns(filename, _netica_dll._env, 0);
             _net = ReadNet_bn(file, 0);
+            DeleteStream_ns(file);
             string errmsg;
             if (CheckError(out errmsg))
                 throw new Exception(errmsg);
@@ -151,6 +155,7 @@ namespace BNClassify
             StringBuilder file = new StringBuilder(filename);
             IntPtr fp = NewFileStream_ns(file, _netica_dll._env, 0);
             WriteNet_bn(_net, fp);
+            DeleteStream_ns(fp);
             string errmsg;
             if (CheckError(out errmsg))
                 throw new Exception(errmsg);
@@ -281,6 +286,8 @@ namespace BNClassify
         [DllImport("Netica.dll")]
         public static extern void EnterFinding_bn(IntPtr node, int state);
         [DllImport("Netica.dll")]
+        public static extern void EnterNodeLikelihood_bn(IntPtr node, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.R4)] float[] likelihood);
+        [DllImport("Netica.dll")]
         public static extern void EnterNodeValue_bn(IntPtr node, [MarshalAs(UnmanagedType.R8)] double value);
         [DllImport("Netica.dll")]
         public static extern IntPtr GetNodeLevels_bn(IntPtr node);
@@ -376,7 +383,8 @@ namespace BNClassify
         
         /// <summary>
         /// Softens a hard finding: the found state keeps the certainty and the rest share the
-        /// remainder, e.g. 0.8 over 5 states gives 0.05 each.
+        /// remainder, e.g. 0.8 over 5 states gives 0.05 each. These go in as a likelihood finding,
+        /// so the node's table stays as it is.
         /// </summary>
         public void EnterFinding( object state, float certainty )
         {
@@ -394,7 +402,11 @@ namespace BNClassify
         		else
         			probs[i] = res;
         	}
-        	SetProbs( null, probs );        	
+        	RetractFindings();
+        	EnterNodeLikelihood_bn(_node, probs);
+            string errmsg;
+            if (_net.CheckError(out errmsg))
+                throw new Exception(errmsg);
         }
         
         public void EnterValue( double value )
@@ -410,7 +422,7 @@ namespace BNClassify
         	RetractFindings();
         	// The node table is rebuilt from a normal distribution equation with 100 samples per
         	// cell.
-        	StringBuilder eqn = new StringBuilder( "p(" + Name + ") = NormalDist(" + Name + "," + mean.ToString() + "," + stddev.ToString() + ")");
+        	StringBuilder eqn = new StringBuilder( "p(" + Name + ") = NormalDist(" + Name + "," + mean.ToString(CultureInfo.InvariantCulture) + "," + stddev.ToString(CultureInfo.InvariantCulture) + ")");
 			SetNodeEquation_bn(_node, eqn );
 			char samp_unc = '\0', add_exist = '\0';
 			EquationToTable_bn(_node, 100, samp_unc, add_exist);
@@ -447,6 +459,8 @@ namespace BNClassify
         {
             StringBuilder statname = new StringBuilder(state_name);
             int state = GetStateNamed_bn(statname, _node);
+            if (state < 0)
+                throw new Exception("GetBelief: node " + Name + " has no state named " + state_name);
             return GetBelief(state);
         }
 

@@ -144,15 +144,15 @@ namespace BNClassify
                 }
                 else
                 {
-                    // Index 0 throws when the layer has no state-eligible field, because the list
-                    // is then empty.
-                    cboxField.SelectedIndex = 0;
+                    // With no state-eligible field in the layer nothing is selected, and Apply
+                    // does nothing.
+                    cboxField.SelectedIndex = cboxField.Items.Count > 0 ? 0 : -1;
                     cboxCert.SelectedIndex = 0;
                 }
             }
             else
             {
-                cboxField.SelectedIndex = 0;
+                cboxField.SelectedIndex = cboxField.Items.Count > 0 ? 0 : -1;
                 cboxCert.SelectedIndex = 0;
             }
         }

@@ -277,6 +277,8 @@ namespace BNClassify
             if (myHitTest != null && myHitTest.Column == 1)
             {
                 percentCol.TextBox.Controls.Add(cboxField);
+                // Cleared first, so a row with no listed field shows none and any pick is a change.
+                cboxField.SelectedIndex = -1;
                 for (int i = 0; i < cboxField.Items.Count; i++)
                     if (cboxField.Items[i].ToString() == datagrid[datagrid.CurrentRowIndex, 1].ToString())
                         cboxField.SelectedIndex = i;
@@ -284,13 +286,20 @@ namespace BNClassify
         }
         private void cboxField_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // The chosen field is written into the current row. Row order matches state order, and
-            // that order is what gets saved.
-            datatable.Rows[datagrid.CurrentRowIndex][1] = cboxField.Text;
+            // The chosen field is written into the current row; clearing the combo writes nothing.
+            // Row order matches state order, and that order is what gets saved.
+            if (cboxField.SelectedIndex != -1)
+                datatable.Rows[datagrid.CurrentRowIndex][1] = cboxField.Text;
         }
         //edit the temporary info by users, and only record the final editions(do not collect when editing, since edit can be cancelled)
         private void btnattr_accept_Click(object sender, EventArgs e)
         {
+            // Nothing is stored until a node is chosen and every state row has a field.
+            if (datatable.Rows.Count == 0)
+                return;
+            foreach (System.Data.DataRow row in datatable.Rows)
+                if (row["Percentage"] == DBNull.Value)
+                    return;
             BNClass bn = (BNClass)this.Tag;
             BNAttrPercent attr;
             if (isUpdate)
@@ -303,7 +312,6 @@ namespace BNClassify
             attr.percentfield = new string[datatable.Rows.Count];
             for (int i = 0; i < datatable.Rows.Count; i++)
             {
-                // A row with no field chosen holds DBNull, and this cast then throws.
                 attr.percentfield[i] = (string)datatable.Rows[i]["Percentage"];
             }
             if (isUpdate)

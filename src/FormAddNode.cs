@@ -172,13 +172,13 @@ namespace BNClassify
 
 		}
 		/// <summary>
-		/// In update mode Apply adds nothing and only refreshes the tree. New links are always
-		/// created as BNDiscreteVar, named by the combo text.
+		/// In update mode, or with no node chosen, Apply adds nothing and only refreshes the tree.
+		/// New links are always created as BNDiscreteVar, named by the combo text.
 		/// </summary>
 		private void btnattr_accept_Click(object sender, System.EventArgs e)
 		{
 			BNClass bn = (BNClass)Tag;
-			if (!isUpdate)
+			if (!isUpdate && cboxNode.SelectedIndex != -1)
 			{
 				BNDiscreteVar v = new BNDiscreteVar ();
 				v.name=cboxNode.Text;

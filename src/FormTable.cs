@@ -37,7 +37,8 @@ namespace BNClassify
 				dt.Columns.Add (dc);
 			}
 			bool has_table;
-			if (!node.HasTable (out has_table))
+			bool blank = !node.HasTable (out has_table);
+			if (blank)
 			{
 				dc = new DataColumn (node.Name+" (Blank)", System.Type.GetType ("System.String"));
 				dc.ReadOnly = true;
@@ -82,7 +83,7 @@ namespace BNClassify
 			}
 
 			int Cols;
-			if (node.IsDeterministic)
+			if (blank || node.IsDeterministic)
 				Cols = 1;
 			else
 				Cols = node.NumberStates;
@@ -92,8 +93,11 @@ namespace BNClassify
 				string[] ss = new string[Parent_Dim.Length+Cols];
 				for (int j=0; j<Parent_Dim.Length; j++)
 					ss[j]=node.Parents[j].StateName (steps[i][j]);
-				float[] probs = node.GetProbs (steps[i]);
-				if (Cols == 1)
+				// A node with no table has no probabilities, so its one cell stays blank.
+				float[] probs = blank ? null : node.GetProbs (steps[i]);
+				if (blank)
+					ss[Parent_Dim.Length] = "";
+				else if (Cols == 1)
 				{
 					// The strict > keeps the lowest index on ties, and index 0 when every
 					// probability is 0.

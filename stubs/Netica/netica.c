@@ -34,6 +34,7 @@ struct node_bn {
     int nrows; float *table;          /* nrows * nstates, last parent fastest; -1 = unset */
     int nraw; double *raw;            /* probs as read from the file */
     int finding;                      /* found state, or -1 */
+    float *likelihood;                /* likelihood finding, one weight per state, or NULL */
     float *beliefs;                   /* belief buffer handed out by GetNodeBeliefs_bn */
     char *equation;
     net_bn *net;
@@ -287,7 +288,7 @@ API int DeleteNet_bn(net_bn *net) {
         for (int s = 0; s < nd->nstates; s++) free(nd->states[s]);
         for (int k = 0; k < nd->npar; k++) free(nd->parnames[k]);
         free(nd->states); free(nd->parnames); free(nd->parents.v); free(nd->levels); free(nd->raw);
-        free(nd->table); free(nd->beliefs); free(nd->equation); free(nd->name); free(nd);
+        free(nd->table); free(nd->beliefs); free(nd->equation); free(nd->likelihood); free(nd->name); free(nd);
     }
     free(net->nodes.v); free(net->name); free(net);
     return 0;
@@ -300,6 +301,12 @@ API stream_ns *NewFileStream_ns(const char *filename, environ_ns *env, int acces
     s->env = env;
     s->filename = dupstr(filename);
     return s;
+}
+
+API void DeleteStream_ns(stream_ns *file) {
+    if (!file) return;
+    free(file->filename);
+    free(file);
 }
 
 API net_bn *ReadNet_bn(stream_ns *file, int visual) {
@@ -479,8 +486,9 @@ static void mark(const node_bn *nd, char *rel) {
     for (int k = 0; k < nd->parents.n; k++) mark(nd->parents.v[k], rel);
 }
 
-/* Sums the joint probability over every state combination of q, the nodes with findings and
- * all their ancestors (other nodes sum out to 1). acc gets q's unnormalised marginal and
+/* Sums the joint probability, weighted by any likelihood findings, over every state combination
+ * of q, the nodes with findings and all their ancestors (other nodes sum out to 1). acc gets
+ * q's unnormalised marginal and
  * *total the probability of the findings. Returns 0, or 1 with *bad naming a node whose table
  * is missing or incomplete, or 2 when the network is too large to enumerate. */
 static int enumerate(net_bn *net, node_bn *q, double *acc, double *total, node_bn **bad) {
@@ -490,7 +498,7 @@ static int enumerate(net_bn *net, node_bn *q, double *acc, double *total, node_b
     double size = 1;
     mark(q, rel);
     for (int i = 0; i < n; i++)
-        if (net->nodes.v[i]->finding >= 0) mark(net->nodes.v[i], rel);
+        if (net->nodes.v[i]->finding >= 0 || net->nodes.v[i]->likelihood) mark(net->nodes.v[i], rel);
     for (int i = 0; i < n && !rc; i++) {
         node_bn *nd = net->nodes.v[i];
         if (!rel[i]) continue;
@@ -509,6 +517,7 @@ static int enumerate(net_bn *net, node_bn *q, double *acc, double *total, node_b
             int row = 0;
             for (int j = 0; j < nd->parents.n; j++) row = row * nd->parents.v[j]->nstates + st[nd->parents.v[j]->idx];
             pr *= nd->table[row * nd->nstates + st[ord[k]]];
+            if (nd->likelihood && nd->finding < 0) pr *= nd->likelihood[st[ord[k]]];
         }
         acc[st[q->idx]] += pr;
         *total += pr;
@@ -559,8 +568,27 @@ static int enter_state(node_bn *node, int state, const char *fn) {
 }
 
 API void RetractNodeFindings_bn(node_bn *node) {
-    if (node) node->finding = -1;
-    else seterr(NULL, "RetractNodeFindings_bn: no node");
+    if (!node) { seterr(NULL, "RetractNodeFindings_bn: no node"); return; }
+    node->finding = -1;
+    free(node->likelihood);
+    node->likelihood = NULL;
+}
+
+/* Weights each state of the node by its likelihood, in place of any finding on it. */
+API void EnterNodeLikelihood_bn(node_bn *node, const float *likelihood) {
+    if (!node || !likelihood) { seterr(node_env(node), "EnterNodeLikelihood_bn: no node or no likelihood"); return; }
+    float sum = 0;
+    for (int s = 0; s < node->nstates; s++) {
+        if (!(likelihood[s] >= 0)) {
+            seterr(node->net->env, "EnterNodeLikelihood_bn: bad likelihood %g for node %s", likelihood[s], node->name);
+            return;
+        }
+        sum += likelihood[s];
+    }
+    if (!(sum > 0)) { seterr(node->net->env, "EnterNodeLikelihood_bn: likelihood of node %s is all zero", node->name); return; }
+    RetractNodeFindings_bn(node);
+    node->likelihood = malloc(node->nstates * sizeof(float));
+    memcpy(node->likelihood, likelihood, node->nstates * sizeof(float));
 }
 
 API void EnterFinding_bn(node_bn *node, int state) {

@@ -70,14 +70,20 @@ namespace BNClassify.Tests
         }
 
         [Fact]
-        public void Close_OnYes_SavesTheDirtyCaseFirst()
+        public void Close_OnYes_SavesTheDirtyCaseFirst_AndOnCancelOrACancelledSaveKeepsItOpen()
         {
             Run(() =>
             {
                 string file = Path.Combine(Folder, "closed.cxml");
                 File.Delete(file);
-                Case(MapLayer("parcels"));
+                BNClass open = Case(MapLayer("parcels"));
                 Link("Classification", new BNDiscreteVar { name = "Vegetation", state = "Veg" });
+                Click(ThisAddIn.IDs.CommandClose, Reply(DialogResult.Cancel, "save current case"));
+                Assert.Same(open, BNWindow._bnclass);
+                Click(ThisAddIn.IDs.CommandClose, Reply(DialogResult.Yes), f => f.DialogResult = DialogResult.Cancel);
+                Assert.Same(open, BNWindow._bnclass);
+                Assert.False(File.Exists(file));
+                Assert.Single(Group("Classification").Nodes);
                 Click(ThisAddIn.IDs.CommandClose, Reply(DialogResult.Yes, "save current case"), PickFile(file));
                 Assert.Null(BNWindow._bnclass);
                 Assert.Equal("Vegetation", new BNStore().Deserialize(file).s_components.nodes[1].nodes[0].text);

@@ -30,29 +30,32 @@ namespace BNClassify.Tests
                 Assert.Equal("Forest", Row(0)[7]);
                 Assert.Equal(43.3, Num(Row(0)[9]), 0.01);
 
-                // Clay at 80% leaves 10% to each other soil.
+                // Clay at 80% weighs Clay by 0.8 and each other soil by 0.1.
                 Case(Header, "Clay,80,,,,,,,,,,,");
                 Link("Background", new BNDiscreteVar { name = "Soil", state = "Soil", certainty = "SoilCert" });
                 Link("Classification", VegByName);
                 Classify();
                 Assert.Equal("Forest", Row(0)[7]);
-                Assert.Equal(41.485, Num(Row(0)[9]), 0.01);
+                Assert.Equal(41.546, Num(Row(0)[9]), 0.01);
             });
         }
 
         [Fact]
-        public void ContinuousValue_EntersItsIntervalOrANormalSpreadOverTheIntervals()
+        public void ContinuousValue_EntersItsIntervalOrANormalSpreadOverTheIntervals_InAnyLocale()
         {
             Run(() =>
             {
-                Case(Header, "Clay,,750,,,,,,,,,,", "Clay,,900,300,,,,,,,,,");
+                Case(Header, "Clay,,750,,,,,,,,,,", "Clay,,900.5,300,,,,,,,,,");
                 Link("Background", new BNContinuousVar { name = "Rainfall", value = "Rain", stddev = "RainSD" });
                 Link("Classification", VegByName);
-                Classify();
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try { Classify(); }
+                finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
                 Assert.Equal("Grass", Row(0)[7]);
                 Assert.Equal(41.9, Num(Row(0)[9]), 0.01);
                 Assert.Equal("Forest", Row(1)[7]);
-                Assert.Equal(41.088, Num(Row(1)[9]), 0.01);
+                Assert.Equal(41.1, Num(Row(1)[9]), 0.01);
             });
         }
 
@@ -77,13 +80,13 @@ namespace BNClassify.Tests
         {
             Run(() =>
             {
-                Case(Header, ",,750,,10,10,80,,,,,,", "Peat,,750,,10,10,80,,,,,,", "Clay,,,,10,10,80,,,,,,", "Clay,,750,,10,,80,,,,,,", "Clay,,750,,10,10,80,,,,,,");
+                Case(Header, ",,750,,10,10,80,,,,,,", "Peat,,750,,10,10,80,,,,,,", "Clay,,,,10,10,80,,,,,,", "Clay,,750,,10,,80,,,,,,", "Clay,,750,,0,0,0,,,,,,", "Clay,,750,,10,10,80,,,,,,");
                 Link("Background", new BNDiscreteVar { name = "Soil", state = "Soil" });
                 Link("Background", new BNContinuousVar { name = "Rainfall", value = "Rain" });
                 Link("Observation", new BNAttrPercent { name = "NDVI", percentfield = new[] { "P1", "P2", "P3" } });
                 Link("Classification", VegByName);
-                Assert.Contains("(4 rows had missing or wrong data and were skipped...)", Classify());
-                Assert.Equal(new[] { "", "", "", "", "Forest" }, new[] { Row(0)[7], Row(1)[7], Row(2)[7], Row(3)[7], Row(4)[7] });
+                Assert.Contains("(5 rows had missing or wrong data and were skipped...)", Classify());
+                Assert.Equal(new[] { "", "", "", "", "", "Forest" }, new[] { Row(0)[7], Row(1)[7], Row(2)[7], Row(3)[7], Row(4)[7], Row(5)[7] });
             });
         }
     }

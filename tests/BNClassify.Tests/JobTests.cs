@@ -89,6 +89,16 @@ namespace BNClassify.Tests
                 Assert.Equal("", link.certainty);
                 Assert.Same(soil, Group("Background").Nodes.Cast<TreeNode>().Single());
                 Assert.True(BNWindow._bnclass.IsDirty);
+
+                // A layer with no field that can hold a state offers none, and Apply links nothing.
+                Case("Share:Single,Count:SmallInteger", "0.5,2");
+                Menu(Group("Background"), "Add Attributed Discrete Node", f =>
+                {
+                    Assert.Empty(Items(f, "cboxField"));
+                    Press(f, "btnApply");
+                    f.DialogResult = DialogResult.Cancel;
+                });
+                Assert.Empty(Group("Background").Nodes);
             });
         }
 
@@ -120,6 +130,9 @@ namespace BNClassify.Tests
                 {
                     Assert.NotEqual("NDVI", Items(f, "cboxNode")[0]);
                     Choose(f, "cboxNode", "NDVI");
+                    // Apply links nothing until every state has a field.
+                    Press(f, "btnApply");
+                    Assert.Empty(Group("Observation").Nodes);
                     PickPercentages(f, "NdviLow", "NdviMed", "NdviHigh");
                     Press(f, "btnApply");
                 });
@@ -152,6 +165,12 @@ namespace BNClassify.Tests
                 TreeNode moisture = Group("Mediator").Nodes.Cast<TreeNode>().Single();
                 Assert.Equal("Moisture", Assert.IsType<BNDiscreteVar>(moisture.Tag).name);
                 Assert.Equal(2, moisture.ImageIndex);
+
+                // With every node linked there is none to offer, and Apply links nothing.
+                Link("Observation", new BNDiscreteVar { name = "Vegetation" });
+                Link("Observation", new BNDiscreteVar { name = "NDVI" });
+                Menu(Group("Mediator"), "Add Node", f => Press(f, "btnApply"));
+                Assert.Same(moisture, Group("Mediator").Nodes.Cast<TreeNode>().Single());
             });
         }
 
@@ -260,7 +279,7 @@ namespace BNClassify.Tests
                 string[][] rows = Cells(Layer);
                 // Row 1: Soil Loam at 90% (Clay and Sand 5% each), rainfall 750 in 500_to_1000.
                 Assert.Equal("Grass", rows[0][8]);
-                Assert.Equal(42.4, double.Parse(rows[0][9], System.Globalization.CultureInfo.InvariantCulture), 2);
+                Assert.Equal(42.43, double.Parse(rows[0][9], System.Globalization.CultureInfo.InvariantCulture), 2);
                 Assert.Equal(new[] { "", "" }, rows[1].Skip(8).Take(2));
                 StatusStrip status = Host.Controls.OfType<StatusStrip>().Single();
                 Assert.Equal("Finished BN Classification...", status.Items[0].Text);

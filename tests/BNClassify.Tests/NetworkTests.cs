@@ -38,17 +38,21 @@ namespace BNClassify.Tests
         }
 
         [Fact]
-        public void FindingWithACertainty_SpreadsTheRestEvenlyOverTheOtherStates()
+        public void FindingWithACertainty_WeighsTheFoundStateAndSpreadsTheRestEvenly_LeavingTheTablesAlone()
         {
             Run(() =>
             {
                 BNetDll net = new BNetDll();
                 net.Open(Network);
-                BNodeDll soil = net.GetNode("Soil");
+                BNodeDll soil = net.GetNode("Soil"), ndvi = net.GetNode("NDVI");
+                // Loam at 0.7 weighs the prior 0.30, 0.45, 0.25 by 0.15, 0.7, 0.15.
                 soil.EnterFinding("Loam", 0.7f);
-                float[] probs = soil.GetProbs(null);
-                Assert.Equal(new[] { 0.15, 0.7, 0.15 }, probs.Select(p => System.Math.Round(p, 5)));
-                Assert.Equal(probs, soil.GetBeliefs());
+                Assert.Equal(new[] { 0.1132, 0.7925, 0.0943 }, soil.GetBeliefs().Select(p => System.Math.Round(p, 4)));
+                Assert.Equal(new[] { 0.30f, 0.45f, 0.25f }, soil.GetProbs(null));
+                // A node with parents passes its softened finding on to them.
+                ndvi.EnterFinding("High", 0.7f);
+                Assert.Equal(0.5719, System.Math.Round(net.GetNode("Vegetation").GetBelief("Forest"), 4));
+                Assert.Equal(new[] { 0.05f, 0.25f, 0.70f }, ndvi.GetProbs(new[] { 0 }));
                 net.Close();
             });
         }
@@ -72,7 +76,7 @@ namespace BNClassify.Tests
         }
 
         [Fact]
-        public void TableView_ShowsADeterministicNodeAsOneColumnOfStates()
+        public void TableView_ShowsADeterministicNodeAsOneColumnOfStates_AndANodeWithoutATableAsOneBlankColumn()
         {
             Run(() =>
             {
@@ -83,6 +87,12 @@ namespace BNClassify.Tests
                     table = (DataTable)Field<DataGrid>(form, "grid_tc").DataSource;
                 Assert.Equal(new[] { "A", "C" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
                 Assert.Equal(new[] { "c1", "c0", "c1" }, table.Rows.Cast<DataRow>().Select(r => r[1]));
+
+                Tree.SelectedNode = Link("Classification", new BNDiscreteVar { name = "A", state = "Soil" });
+                using (FormTable form = new FormTable(BNWindow._bnclass))
+                    table = (DataTable)Field<DataGrid>(form, "grid_tc").DataSource;
+                Assert.Equal(new[] { "A (Blank)" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+                Assert.Equal(new object[] { "" }, table.Rows.Cast<DataRow>().Single().ItemArray);
             });
         }
 

@@ -16,7 +16,7 @@ namespace BNClassify.Tests
             TreeNode classification = tree.Nodes.Add("Classification");
             classification.Nodes.Add(new TreeNode("Vegetation") { Tag = new BNAttrPercent { name = "Vegetation", percentfield = new[] { "F", "G", "B" } } });
             tree.Nodes.Add("Mediator").Nodes.Add(new TreeNode("Moisture") { Tag = new BNDiscreteVar { name = "Moisture" } });
-            BNClass saved = new BNClass { bnfilename = "net.dne", s_classifyLayer = "parcels", s_components = new TreeViewData(tree) };
+            BNClass saved = new BNClass { bnfilename = "réseau.dne", s_classifyLayer = "parcels", s_components = new TreeViewData(tree) };
             string file = Path.GetTempFileName();
 
             new BNStore().Serialize(file, saved);
@@ -24,7 +24,7 @@ namespace BNClassify.Tests
             TreeView back = new TreeView();
             read.s_components.PopulateTree(back);
 
-            Assert.Equal("net.dne", read.bnfilename);
+            Assert.Equal("réseau.dne", read.bnfilename);
             Assert.Equal("parcels", read.s_classifyLayer);
             Assert.Equal(new[] { "Background", "Classification" }, new[] { back.Nodes[0].Text, back.Nodes[1].Text });
             BNDiscreteVar soil = Assert.IsType<BNDiscreteVar>(back.Nodes[0].Nodes[0].Tag);
