@@ -247,7 +247,12 @@ namespace BNClassify {
 			for( int k = 0; k < cl_pctfld.Length; k++ )
 				dpcts[k] = Convert.ToSingle(cl_pct[k] / tpct);
 
-			cl_bn.SetProbs( null, dpcts );         		
+			// A root node takes them as its distribution; a node with parents as a likelihood
+			// finding, so its table, and so its link to its parents, stay.
+			if( cl_bn.Parents.Count == 0 )
+				cl_bn.SetProbs( null, dpcts );
+			else
+				cl_bn.EnterLikelihood( dpcts );
         	return true;
         }
         

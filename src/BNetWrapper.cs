@@ -402,8 +402,16 @@ namespace BNClassify
         		else
         			probs[i] = res;
         	}
+        	EnterLikelihood( probs );
+        }
+
+        /// <summary>
+        /// Weighs each state by its likelihood, in place of any finding; the table stays as it is.
+        /// </summary>
+        public void EnterLikelihood( float[] likelihood )
+        {
         	RetractFindings();
-        	EnterNodeLikelihood_bn(_node, probs);
+        	EnterNodeLikelihood_bn(_node, likelihood);
             string errmsg;
             if (_net.CheckError(out errmsg))
                 throw new Exception(errmsg);

@@ -5,7 +5,9 @@
  * Build: gcc -shared -fPIC -O2 -o libNetica.so stubs/Netica/netica.c -lm
  * (Mono maps DllImport("Netica.dll") to libNetica.so beside the assembly.)
  * No licence is checked and none is needed. C99, libc + libm only. */
+#define _GNU_SOURCE
 #include <ctype.h>
+#include <locale.h>
 #include <math.h>
 #include <stdarg.h>
 #include <stdio.h>
@@ -51,6 +53,12 @@ static void seterr(environ_ns *env, const char *fmt, ...) {
     va_start(ap, fmt);
     vsnprintf(r->msg, sizeof r->msg, fmt, ap);
     va_end(ap);
+}
+/* Numbers in .dne files and equations use '.', whatever the process's locale. */
+static locale_t c_numeric(void) {
+    static locale_t c;
+    if (!c) c = newlocale(LC_NUMERIC_MASK, "C", (locale_t)0);
+    return c;
 }
 static environ_ns *node_env(const node_bn *nd) { return nd && nd->net ? nd->net->env : NULL; }
 static char *dupstr(const char *s) { return strcpy(malloc(strlen(s) + 1), s); }
@@ -139,7 +147,7 @@ static int tokenize(parser *p, const char *c, char *store) {
     }
 }
 
-static int num(const char *s, double *out) { char *end; *out = strtod(s, &end); return end != s && !*end; }
+static int num(const char *s, double *out) { char *end; *out = strtod_l(s, &end, c_numeric()); return end != s && !*end; }
 
 /* Collects the words (want_nums: the numbers) of tokens [a,b), skipping brackets and commas. */
 static int collect(parser *p, int a, int b, int want_nums, char ***words, double **nums, int *count, const char *what) {
@@ -256,7 +264,9 @@ static int finish_net(net_bn *net, char *err, size_t errlen) {
                 nd->states = malloc((nd->nstates = nd->nlevels - 1) * sizeof(char *));
                 for (int s = 0; s < nd->nstates; s++) {
                     char buf[64];
+                    locale_t old = uselocale(c_numeric());
                     snprintf(buf, sizeof buf, "%g_to_%g", nd->levels[s], nd->levels[s + 1]);
+                    uselocale(old);
                     nd->states[s] = dupstr(buf);
                 }
             }
@@ -627,7 +637,7 @@ API void SetNodeEquation_bn(node_bn *node, const char *eqn) {
 static int eat(const char **c, const char *lit, double *v) {
     char *end;
     while (isspace((unsigned char)**c)) (*c)++;
-    if (!lit) { *v = strtod(*c, &end); return end != *c ? (*c = end, 1) : 0; }
+    if (!lit) { *v = strtod_l(*c, &end, c_numeric()); return end != *c ? (*c = end, 1) : 0; }
     return strncmp(*c, lit, strlen(lit)) ? 0 : (*c += strlen(lit), 1);
 }
 

@@ -87,6 +87,8 @@ namespace BNClassify.Tests
                 Link("Classification", VegByName);
                 Assert.Contains("(5 rows had missing or wrong data and were skipped...)", Classify());
                 Assert.Equal(new[] { "", "", "", "", "", "Forest" }, new[] { Row(0)[7], Row(1)[7], Row(2)[7], Row(3)[7], Row(4)[7], Row(5)[7] });
+                // NDVI's percentages weigh its states, and so move Vegetation from 43% Forest to 65.5%.
+                Assert.Equal(65.496, Num(Row(5)[9]), 0.01);
             });
         }
     }
