@@ -204,7 +204,7 @@ namespace BNClassify
         }
 
         //-----------------------------------------------------------------
-        public void DeseralizeGetLayer()
+        public void DeserializeGetLayer()
         //-----------------------------------------------------------------
         {
             classifyLayer = null;

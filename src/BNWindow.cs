@@ -101,7 +101,7 @@ namespace BNClassify
 
             // The case may be initialized in an ArcMap with no data loaded
             // or just in the wrong application.
-            _bnclass.DeseralizeGetLayer();
+            _bnclass.DeserializeGetLayer();
             _bnclass.DeserializeGetBN();
 
             // Both the layer and the network must resolve in this map before the tree is filled
