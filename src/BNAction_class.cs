@@ -156,7 +156,6 @@ namespace BNClassify {
     {
         public CommandHelp()
         {
-        	IMxDocument mxDoc = ArcMap.Document;
         }
         
         protected override void OnClick()

@@ -345,7 +345,6 @@ namespace BNClassify
             }
 
             ITable therecordset = (ITable)classifyLayer.FeatureClass;
-            IDataset thedataset = (IDataset)therecordset;
 
             // Compute field indexes
             foreach (TreeNode node in BNWindow._bntreeview.Nodes)

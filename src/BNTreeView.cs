@@ -25,7 +25,7 @@ namespace BNClassify
         public TreeNodeData(TreeNode node)
         {
             text = node.Text;
-            tag = node.Tag as object;
+            tag = node.Tag;
             if (node.Nodes.Count == 0) return;
             nodes = new TreeNodeData[node.Nodes.Count];
             for (int i=0; i<node.Nodes.Count; i++)

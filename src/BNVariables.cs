@@ -245,7 +245,7 @@ namespace BNClassify {
 				return false;
 			float[] dpcts = new float[cl_pctfld.Length];
 			for( int k = 0; k < cl_pctfld.Length; k++ )
-				dpcts[k] = Convert.ToSingle(cl_pct[k] / tpct);
+				dpcts[k] = cl_pct[k] / tpct;
 
 			// A root node takes them as its distribution; a node with parents as a likelihood
 			// finding, so its table, and so its link to its parents, stay.

@@ -191,7 +191,6 @@ namespace BNClassify
         private void mnuPopup_Opening(object sender, System.ComponentModel.CancelEventArgs e)
         {
             mnuPopup.Items.Clear();
-            BNClass bn = (BNClass)BNTree.Tag;
             if (BNTree.SelectedNode == null)
               return;
 

@@ -135,12 +135,6 @@ namespace BNClassify {
                 cboxSdev.Items.Add("");
             }
 
-            bool isUpdate;
-            if (bn.SelectedNode.Tag is BNContinuousVar)
-                isUpdate = true;
-            else
-                isUpdate = false;
-
             if (isUpdate)
             {
                 // Pull up information from the selected BNContinuousVar...

@@ -85,7 +85,7 @@ namespace BNClassify
             if (isUpdate)
             {//load the previous parameters into the update form
                 BNAttrPercent attr = (BNAttrPercent)bn.SelectedNode.Tag;
-                cboxNode.Items.Add(((BNVar)bn.SelectedNode.Tag).name);
+                cboxNode.Items.Add(attr.name);
                 // Setting SelectedIndex raises cboxNode_SelectedIndexChanged, which fills one row
                 // per state. The rows must exist before the stored percentages are written into
                 // them on the following lines.

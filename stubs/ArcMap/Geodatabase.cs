@@ -38,10 +38,6 @@ namespace ESRI.ArcGIS.Geodatabase
         ICursor Update(IQueryFilter filter, bool recycling);
     }
 
-    public interface IDataset
-    {
-    }
-
     public interface IRow
     {
         object get_Value(int index);

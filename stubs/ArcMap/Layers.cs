@@ -48,7 +48,7 @@ namespace ArcMap
         public esriFieldType Type { get; set; }
     }
 
-    public class CsvLayer : IFeatureLayer, IFeatureClass, ITable, IDataset, IFields
+    public class CsvLayer : IFeatureLayer, IFeatureClass, ITable, IFields
     {
         private readonly string path;
         private readonly string header;
