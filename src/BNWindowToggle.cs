@@ -16,7 +16,7 @@ namespace BNClassify
             UID dockWinID = new UIDClass();
             // This ID must match the dockable window ID declared for the add-in, or the lookup
             // returns null.
-            dockWinID.Value = "EvneTia_BNClassify_BNWindow";
+            dockWinID.Value = ThisAddIn.IDs.BNWindow;
             IDockableWindow dockWin = ArcMap.DockableWindowManager.GetDockableWindow(dockWinID);
             if (dockWin == null)
                 return;
