@@ -498,9 +498,9 @@ static void mark(const node_bn *nd, char *rel) {
 
 /* Sums the joint probability, weighted by any likelihood findings, over every state combination
  * of q, the nodes with findings and all their ancestors (other nodes sum out to 1). acc gets
- * q's unnormalised marginal and
- * *total the probability of the findings. Returns 0, or 1 with *bad naming a node whose table
- * is missing or incomplete, or 2 when the network is too large to enumerate. */
+ * q's unnormalised marginal and *total the probability of the findings. Returns 0, or 1 with
+ * *bad naming a node whose table is missing or incomplete, or 2 when the network is too large
+ * to enumerate. */
 static int enumerate(net_bn *net, node_bn *q, double *acc, double *total, node_bn **bad) {
     int n = net->nodes.n, m = 0, rc = 0;
     char *rel = calloc(n, 1);
